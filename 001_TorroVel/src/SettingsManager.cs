@@ -183,7 +183,7 @@ namespace TorroVel
                 val = GetNodeValue(xmlDoc, "/Settings/NorraniaVersion", typeof(string));
                 if (val != null)
                 {
-                    _Settings.NorraniaVersion = Convert.ToString(val);
+                    _Settings.InpubVersion = Convert.ToString(val);
                 }
 
                 val = GetNodeValue(xmlDoc, "/Settings/ShareDir", typeof(bool));
