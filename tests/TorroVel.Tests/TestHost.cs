@@ -68,5 +68,51 @@ namespace TorroVel.Tests
             new XDocument(index).Save(Path.Combine(path, "index.xml"));
             return path;
         }
+
+        /// <summary>
+        /// Writes a document folder: an mb_documento index listing the pages, and for each page
+        /// &lt;page&gt;/&lt;page&gt;.xml holding the given obj elements.
+        /// </summary>
+        public static void WriteDocument(string pubPath, string folder, string id, string[] pages, params XElement[] firstPageObjects)
+        {
+            string path = Path.Combine(pubPath, folder);
+            var index = new XElement("mb_documento", new XAttribute("idDocumento", id), new XElement("titolo", "Doc " + id),
+                new XElement("larghezza", 768), new XElement("altezza", 1024));
+            foreach (string page in pages)
+            {
+                index.Add(new XElement("articolo", new XElement("path", page), new XElement("titolo", "Pagina " + page)));
+                var art = new XElement("mb_articolo", new XAttribute("width", "768.5"), new XAttribute("height", "1024"),
+                    new XAttribute("x", "0"), new XAttribute("y", "0"), new XAttribute("sfondo", page + ".jpg"));
+                if (page == pages[0])
+                {
+                    art.Add(firstPageObjects);
+                }
+                Directory.CreateDirectory(Path.Combine(path, page));
+                new XDocument(art).Save(Path.Combine(path, page, page + ".xml"));
+            }
+            WritePub(pubPath, folder, index);
+        }
+
+        /// <summary>
+        /// A publication of two documents, D1 with pages a1 a2 and D2 with pages b1 b2 b3.
+        /// </summary>
+        public static Pubblicazione TwoDocumentPub(params XElement[] firstPageObjects)
+        {
+            string path = WritePub(Settings.DocPath, "P2.mbp", PubIndex("P2", "Due documenti", "2024-01-15",
+                new XElement("documento", new XAttribute("path", "d1")), new XElement("documento", new XAttribute("path", "d2"))));
+            WriteDocument(path, "d1", "D1", new[] { "a1", "a2" }, firstPageObjects);
+            WriteDocument(path, "d2", "D2", new[] { "b1", "b2", "b3" });
+            var pub = new Pubblicazione(path);
+            pub.LoadDocuments();
+            return pub;
+        }
+
+        public static XElement Obj(string name, params object[] content)
+        {
+            var el = new XElement("obj", new XAttribute("name", name), new XAttribute("type", "t"), new XAttribute("x", "1.5"),
+                new XAttribute("y", "2"), new XAttribute("width", "10"), new XAttribute("height", "20"));
+            el.Add(content);
+            return el;
+        }
     }
 }
