@@ -107,6 +107,23 @@ namespace TorroVel.Tests
             return pub;
         }
 
+        /// <summary>
+        /// Writes a zip of the given entries; a name ending in "/" is a folder entry.
+        /// </summary>
+        public static void MakeZip(string path, params (string Name, string Content)[] entries)
+        {
+            using var zip = System.IO.Compression.ZipFile.Open(path, System.IO.Compression.ZipArchiveMode.Create);
+            foreach (var (name, content) in entries)
+            {
+                var entry = zip.CreateEntry(name);
+                if (!name.EndsWith("/"))
+                {
+                    using var writer = new StreamWriter(entry.Open());
+                    writer.Write(content);
+                }
+            }
+        }
+
         public static XElement Obj(string name, params object[] content)
         {
             var el = new XElement("obj", new XAttribute("name", name), new XAttribute("type", "t"), new XAttribute("x", "1.5"),
