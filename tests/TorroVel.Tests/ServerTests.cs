@@ -21,7 +21,7 @@ namespace TorroVel.Tests
 
         public ServerFixture()
         {
-            string catalogue = Path.Combine(Path.GetTempPath(), "torrovel-catalogue-" + Guid.NewGuid().ToString("N"));
+            string catalogue = Path.Combine(TestHost.Base, "catalogue");
             Directory.CreateDirectory(Path.Combine(catalogue, "riviste"));
             TestHost.MakeZip(Path.Combine(catalogue, "uno.mb"), ("index.xml", TestHost.PubIndex("I1", "Alfa", "2024-03-01").ToString()));
             TestHost.MakeZip(Path.Combine(catalogue, "tre.mb"), ("Tre/", ""), ("Tre/index.xml", TestHost.PubIndex("I3", "Gamma", "2024-05-01",

@@ -20,12 +20,16 @@ namespace TorroVel.Tests
             "<NorraniaVersion>3.2.1</NorraniaVersion><Carrello>true</Carrello>" +
             "<ApiClientId>client</ApiClientId><ApiClientSecret>secret</ApiClientSecret></Settings>";
 
+        /// <summary>The folder that holds every file of this run.</summary>
+        public static string Base;
+
         public static string Personal;
 
         [ModuleInitializer]
         public static void Init()
         {
-            Personal = Path.Combine(Path.GetTempPath(), "torrovel-tests-" + Guid.NewGuid().ToString("N"), "Documents");
+            Base = Path.Combine(Path.GetTempPath(), "torrovel-tests-" + Guid.NewGuid().ToString("N"));
+            Personal = Path.Combine(Base, "Documents");
             Directory.CreateDirectory(Personal);
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Personal);
             DataManager.Get<ISettingsManager>().AndroidGetSettings = s => SettingsXml;
@@ -40,7 +44,7 @@ namespace TorroVel.Tests
         /// </summary>
         public static string NewFolders()
         {
-            string root = Path.Combine(Path.GetTempPath(), "torrovel-tests-" + Guid.NewGuid().ToString("N"));
+            string root = Path.Combine(Base, Guid.NewGuid().ToString("N"));
             Settings.DocPath = Path.Combine(root, "docs");
             Settings.SharedPath = Path.Combine(root, "shared");
             Settings.NotePath = Path.Combine(root, "notes");
