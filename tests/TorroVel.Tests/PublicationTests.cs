@@ -33,5 +33,30 @@ namespace TorroVel.Tests
             Assert.True(pdfPub.IsPDF);
             Assert.Equal("Catalogo", pdfPub.Titolo);
         }
+
+        [Fact]
+        public void FlagsExpiryClampAndUnreadablePublications()
+        {
+            string root = TestHost.NewFolders();
+            string docs = TestHost.Settings.DocPath;
+            var flags = new Pubblicazione(TestHost.WritePub(docs, "F.mbp", new XElement("mb_documento", new XAttribute("idPubblicazione", "F"),
+                new XAttribute("primaPag", "0"), new XAttribute("verso", "v"), new XAttribute("rotNumPage", "2"), new XAttribute("abilitaDocSwipe", "0"),
+                new XAttribute("coloreFondo", "ff0000"), new XAttribute("c1", "_"), new XAttribute("c2", "D"), new XAttribute("c3", "N"),
+                new XElement("titolo", "F"), new XElement("larghezza", 1), new XElement("altezza", 1), new XElement("copertina", "manca.jpg"))));
+            Assert.Equal("F", flags.ID);
+            Assert.False(flags.BookPage);
+            Assert.True(flags.ScrollVerticale);
+            Assert.Equal(2, flags.RotNumPage);
+            Assert.False(flags.SwipeDoc);
+            Assert.Equal(0xff0000, flags.coloreFondo);
+            Assert.Equal(new DateTime(2024, 4, 30), flags.DataScadenza);
+            Assert.Equal("", flags.Copertina);
+
+            Directory.CreateDirectory(Path.Combine(docs, "vuota.mbp"));
+            Assert.Null(new Pubblicazione(Path.Combine(docs, "vuota.mbp")).ID);
+            Assert.Null(new Pubblicazione(TestHost.WritePub(docs, "X.mbp", new XElement("altro"))).ID);
+            File.WriteAllText(Path.Combine(root, "note.txt"), "");
+            Assert.Null(new Pubblicazione(Path.Combine(root, "note.txt")).ID);
+        }
     }
 }
