@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -44,10 +43,7 @@ namespace TorroVel.Tests
             string zip = Path.Combine(root, "map.zip");
             TestHost.MakeZip(zip, ("maps/", ""), ("maps/mappa.kml", Kml), ("maps/icons/a.png", "png"));
 
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/map.zip";
-            port.Stop();
+            string url = "http://127.0.0.1:" + TestHost.FreePort() + "/map.zip";
             using var listener = new HttpListener();
             listener.Prefixes.Add(url.Replace("map.zip", ""));
             listener.Start();

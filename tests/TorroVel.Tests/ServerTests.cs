@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Xml.Linq;
 using TorroVel;
 using Xunit;
@@ -31,10 +29,7 @@ namespace TorroVel.Tests
             TestHost.MakeZip(Path.Combine(catalogue, "riviste", "quattro.mb"), ("index.xml", TestHost.PubIndex("I4", "Delta", "2024-02-01").ToString()));
             File.WriteAllLines(Path.Combine(catalogue, "subscriptions.txt"), new[] { "abbonamento.anno" });
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = TestHost.FreePort();
             Server = new PublishingServer.Server(catalogue, "client", "secret");
             Server.Start(port);
             Url = "http://127.0.0.1:" + port + "/";

@@ -128,6 +128,18 @@ namespace TorroVel.Tests
             }
         }
 
+        /// <summary>
+        /// A loopback port that is free now.
+        /// </summary>
+        public static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
         public static XElement Obj(string name, params object[] content)
         {
             var el = new XElement("obj", new XAttribute("name", name), new XAttribute("type", "t"), new XAttribute("x", "1.5"),
