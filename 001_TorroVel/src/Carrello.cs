@@ -17,11 +17,11 @@ namespace TorroVel
         }
 
         /// <summary>
-        /// The date is read from the prezzo attribute; Prodotti stays null.
+        /// The date is read from the data attribute; Prodotti stays null.
         /// </summary>
         public Carrello(XElement node) 
         {
-            Data = XMLUtils.GetDateTimeValue(node.Attribute("prezzo"));
+            Data = XMLUtils.GetDateTimeValue(node.Attribute("data"));
         }
     }
 }

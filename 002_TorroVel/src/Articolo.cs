@@ -104,10 +104,8 @@ namespace TorroVel
 
 			// sfondo
 			// pdf
-			if (File.Exists(System.IO.Path.Combine(docPath, "sfondo.pdf")))
+			if (File.Exists(System.IO.Path.Combine(docPath, Path, "sfondo.pdf")))
 			{
-				// The check looks for sfondo.pdf in the document folder, but the stored path is
-				// relative to this page's folder.
 				Sfondo = System.IO.Path.Combine(Path, "sfondo.pdf");
 				TipoSfondo = SfondoType.PDF;
 			}

@@ -527,7 +527,7 @@ namespace TorroVel
             }
             catch (Exception ex)
             {
-                Utils.WriteLog("Errore elimina " + pub.LocalPath, ex.Message);
+                Utils.WriteLog("Errore elimina " + pub.Path, ex.Message);
                 return false;
             }
         }

@@ -261,9 +261,8 @@ namespace TorroVel
 			// is not read either.
 			if (xNode == null || xNode.Value=="")	return;
 
-			// Points are split on newlines only; points separated by spaces on one line arrive as
-			// one entry and only its first two numbers are used.
-			var coordsRaw = xNode.Value.Split(new char[] { '\n' },StringSplitOptions.RemoveEmptyEntries).Select(a => a.Trim()).ToArray();
+			// Points are separated by any whitespace: spaces, tabs or newlines.
+			var coordsRaw = xNode.Value.Split(new char[] { ' ', '\t', '\r', '\n' },StringSplitOptions.RemoveEmptyEntries).Select(a => a.Trim()).ToArray();
 
 			// Fixed '.' decimal separator so parsing does not depend on the device locale.
 			System.Globalization.NumberFormatInfo provider = new System.Globalization.NumberFormatInfo();

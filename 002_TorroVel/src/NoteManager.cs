@@ -43,6 +43,15 @@ namespace TorroVel
 			}
 		}
 
+		/// <summary>
+		/// The notes of this publication: in the shared "pdf.xml" only those whose idPubblicazione
+		/// is this publication's ID.
+		/// </summary>
+		IEnumerable<XElement> NoteElements()
+		{
+			return _XmlDoc.Descendants("nota").Where(n => !_Pubblicazione.IsPDF || XMLUtils.GetStringValue(n.Attribute("idPubblicazione")) == _Pubblicazione.ID);
+		}
+
 		public List<NotaUtente> GetNote()
 		{
 			var rtNote = new List<NotaUtente>();
@@ -50,7 +59,7 @@ namespace TorroVel
 			// Notes with empty text are skipped. They are ordered by "paginaAssoluto" when it is
 			// present and non-empty, otherwise by "pagina". A value that is not an integer makes
 			// int.Parse throw.
-			var notesDB = _XmlDoc.Descendants("nota")
+			var notesDB = NoteElements()
 				.Where(b => b.Value != "")
 				.OrderBy(b => b.Attribute("paginaAssoluto") != null && b.Attribute("paginaAssoluto").Value != "" ? int.Parse(b.Attribute("paginaAssoluto").Value) : int.Parse(b.Attribute("pagina").Value));
 
@@ -67,7 +76,7 @@ namespace TorroVel
 		{
 			// A note is matched by id. Page filters apply only to non-global notes, by absolute
 			// page when set, otherwise by page number.
-			var xNote = _XmlDoc.Descendants("nota").Where(n => n.Attribute("id").Value == nota.ID);
+			var xNote = NoteElements().Where(n => n.Attribute("id").Value == nota.ID);
 			if (!nota.Globale)
 			{
 				if (nota.PaginaAbs != null && nota.PaginaAbs != "")
@@ -91,7 +100,7 @@ namespace TorroVel
 		/// </summary>
 		public bool EditNota(NotaUtente nota)
 		{
-			var xNote = _XmlDoc.Descendants("nota").Where(b => b.Attribute("id").Value == nota.ID);
+			var xNote = NoteElements().Where(b => b.Attribute("id").Value == nota.ID);
 			if (!nota.Globale)
 			{
 				if (nota.PaginaAbs != null && nota.PaginaAbs != "")
@@ -137,7 +146,7 @@ namespace TorroVel
 		{
 			// All matching elements are removed, not only the first. The query is copied to a list
 			// before removal so the lazy enumeration is not changed while it is walked.
-			var xNote = _XmlDoc.Descendants("nota").Where(b => b.Attribute("id").Value == nota.ID);
+			var xNote = NoteElements().Where(b => b.Attribute("id").Value == nota.ID);
 			if (!nota.Globale)
 			{
 				if (nota.PaginaAbs != null && nota.PaginaAbs != "")
@@ -225,9 +234,8 @@ namespace TorroVel
 		
 		public bool NotaIsInline(NotaUtente nota, Documento doc)
 		{
-			// Pages are 1-based, so page N maps to Articoli[N - 1]. A page number of zero or less
-			// is not checked here.
-			if (nota.Pagina > doc.Articoli.Count)
+			// Pages are 1-based, so page N maps to Articoli[N - 1].
+			if (nota.Pagina < 1 || nota.Pagina > doc.Articoli.Count)
 				return false;
 
 			var pagina = doc.Articoli[nota.Pagina - 1];

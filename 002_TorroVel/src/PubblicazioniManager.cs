@@ -29,8 +29,8 @@ namespace TorroVel
 			return null;
 		}
 		/// <summary>
-		/// With recursive set, the path argument only affects the existence check; the folders and
-		/// PDFs are collected from DocPath.
+		/// With recursive set, the folders and PDFs are collected from the whole tree under the
+		/// given folder (DocPath when path is empty).
 		/// </summary>
 		public static List<Pubblicazione> GetPubblicazioni(string path = "", int order = 0, bool recursive = false) {
 			var pubblicazioni = new List<Pubblicazione>();
@@ -50,7 +50,7 @@ namespace TorroVel
 			}
 			System.IO.DirectoryInfo[] subdirs = null;
 			if (recursive) {
-				subdirs = FileSystemManager.GetDirectories(imgPath);
+				subdirs = FileSystemManager.GetDirectories(directory.FullName);
 			} else {
 				subdirs = directory.GetDirectories("*.mbp", System.IO.SearchOption.TopDirectoryOnly);
 
@@ -67,7 +67,7 @@ namespace TorroVel
 				FileInfo[] pdfFiles = new FileInfo[0];
 
 				if (recursive) {
-					pdfFiles = FileSystemManager.GetPdfFiles (imgPath);
+					pdfFiles = FileSystemManager.GetPdfFiles (directory.FullName);
 				} else {
 					pdfFiles = directory.GetFiles("*.pdf", System.IO.SearchOption.TopDirectoryOnly);
 				}

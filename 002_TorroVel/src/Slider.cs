@@ -34,8 +34,8 @@ namespace TorroVel
 
         }
         /// <summary>
-        /// Missing attributes are left to XMLUtils; the slider state list is filled from every
-        /// "stato" descendant, at any depth.
+        /// Missing attributes are left to XMLUtils; the slider state list is filled from the
+        /// slider's own "stato" children.
         /// </summary>
         public Slider(XElement node)
         {
@@ -53,7 +53,7 @@ namespace TorroVel
 
 
             this.Stati = new List<StatoSlider>();
-            foreach (var n in node.Descendants("stato"))
+            foreach (var n in node.Elements("stato"))
             {
                 var stato = new StatoSlider(n);
                 // Videos inside a slide are forced to no autoplay, no play/stop click and no

@@ -78,9 +78,10 @@ namespace TorroVel
 							int month = Char.ConvertToUtf32 (XMLUtils.GetStringValue (root.Attribute ("c2")), 0) - 64;
 							int year = Char.ConvertToUtf32 (XMLUtils.GetStringValue (root.Attribute ("c3")), 0) + 2010 - 64;
 
-							// Characters outside the valid day or month range make this
-							// constructor throw, and the catch below logs the error.
-							DataScadenza = new DateTime (year, month, day);
+							// A day past the month's end is clamped to its last day, as in
+							// Pubblicazione. Other characters outside the valid day or month range
+							// make this constructor throw, and the catch below logs the error.
+							DataScadenza = new DateTime (year, month, Math.Min (day, DateTime.DaysInMonth (year, month)));
 						}
 						else
 						{

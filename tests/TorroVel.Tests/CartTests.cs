@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Xml.Linq;
 using TorroVel;
 using Xunit;
 
@@ -52,6 +53,7 @@ namespace TorroVel.Tests
                 Assert.False(cart.DeleteProdotto(zaino));
                 cart.Clear();
                 Assert.Empty(new CarrelloManager().GetProdotti());
+                Assert.Equal(new DateTime(2024, 3, 5), new Carrello(new XElement("carrello", new XAttribute("data", "05-03-2024"))).Data);
             });
         }
 

@@ -38,6 +38,7 @@ namespace TorroVel.Tests
             Assert.Equal("X,Bruno,Zeno", string.Join(",", PubblicazioniManager.GetPubblicazioni("", 2).Select(p => p.Autore == "" ? p.Titolo : p.Autore)));
             Assert.Equal("X,Beta,Alfa", Titles(3));
             Assert.Equal("Alfa,Beta,Gamma,X,Y", Titles(0, true));
+            Assert.Equal("Gamma,Y", string.Join(",", PubblicazioniManager.GetPubblicazioni(Path.Combine(docs, "sub"), 0, true).Select(p => p.Titolo)));
             try
             {
                 TestHost.Settings.ReadPdf = false;
@@ -88,6 +89,9 @@ namespace TorroVel.Tests
             Assert.Equal(("T", "Thumb", "Ada"), (thumb.ID, thumb.Titolo, thumb.Autore));
             Assert.Equal(new DateTime(2016, 5, 3), thumb.DataScadenza);
             Assert.Equal("T.mbp", thumb.LocalPath);
+            string late = TestHost.WritePub(docs, "L.mbp", new XElement("mb_documento", new XAttribute("idPubblicazione", "L"),
+                new XAttribute("autore", "Ada"), new XAttribute("c1", "_"), new XAttribute("c2", "D"), new XAttribute("c3", "F"), new XElement("titolo", "Tardi")));
+            Assert.Equal(new DateTime(2016, 4, 30), new ThumbFile(late).DataScadenza);
 
             File.WriteAllText(Path.Combine(docs, "Z.pdf"), "%PDF");
             var pdf = new ThumbFile(Path.Combine(docs, "Z.pdf"));

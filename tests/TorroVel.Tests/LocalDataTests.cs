@@ -101,6 +101,7 @@ namespace TorroVel.Tests
             }
             string pdf = Path.Combine(docs, "C.pdf");
             File.WriteAllText(pdf, "%PDF");
+            TestHost.WritePub(docs, "N.mbp", new XElement("mb_pubblicazione", new XAttribute("idPubblicazione", "N")));
 
             Assert.True(FileSystemManager.Delete(pdf));
             Assert.False(File.Exists(pdf));
@@ -109,7 +110,7 @@ namespace TorroVel.Tests
             Assert.False(Directory.Exists(Path.Combine(docs, "B.mbp")));
             Assert.Equal(new[] { "A.xml" }, Directory.GetFiles(notes).Select(Path.GetFileName));
             Assert.True(FileSystemManager.Delete(new Pubblicazione(Path.Combine(docs, "A.mbp"))));
-            Assert.Empty(Directory.GetDirectories(docs));
+            Assert.Equal(new[] { "N.mbp" }, Directory.GetDirectories(docs).Select(Path.GetFileName));
         }
 
         [Fact]
@@ -177,10 +178,26 @@ namespace TorroVel.Tests
             Assert.True(manager.NotaIsInline(Nota("n1", 1, ""), d1));
             Assert.False(manager.NotaIsInline(Nota("n9", 1, ""), d1));
             Assert.False(manager.NotaIsInline(Nota("n1", 9, ""), d1));
+            Assert.False(manager.NotaIsInline(Nota("n1", 0, ""), d1));
 
-            File.WriteAllText(Path.Combine(TestHost.Settings.DocPath, "a.pdf"), "%PDF");
-            new NoteManager(new Pubblicazione(Path.Combine(TestHost.Settings.DocPath, "a.pdf")));
+            NoteManager PdfNotes(string name)
+            {
+                File.WriteAllText(Path.Combine(TestHost.Settings.DocPath, name + ".pdf"), "%PDF");
+                return new NoteManager(new Pubblicazione(Path.Combine(TestHost.Settings.DocPath, name + ".pdf")));
+            }
+            var onA = Nota("n1", 1, "su a");
+            onA.IdPubblicazione = "a";
+            Assert.True(PdfNotes("a").EditNota(onA));
             Assert.True(File.Exists(Path.Combine(TestHost.Settings.NotePath, "pdf.xml")));
+            var onB = Nota("n1", 1, "su b");
+            onB.IdPubblicazione = "b";
+            var pdfB = PdfNotes("b");
+            Assert.Empty(pdfB.GetNote());
+            Assert.False(pdfB.DeleteNota(onB));
+            Assert.True(pdfB.EditNota(onB));
+            var loadA = Nota("n1", 1, null);
+            PdfNotes("a").LoadNota(loadA);
+            Assert.Equal("su a", loadA.Testo);
         }
 
         [Fact]

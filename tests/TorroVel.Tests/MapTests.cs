@@ -33,7 +33,7 @@ namespace TorroVel.Tests
     3,4,0
   </coordinates></LineString></Placemark>
   <Placemark><name>Area</name><Polygon><outerBoundaryIs><LinearRing><coordinates>5,6
-7,8</coordinates></LinearRing></outerBoundaryIs></Polygon></Placemark>
+7,8	9,10 11,12</coordinates></LinearRing></outerBoundaryIs></Polygon></Placemark>
 </Document></kml>";
 
         [Fact]
@@ -73,6 +73,7 @@ namespace TorroVel.Tests
             Assert.Equal(2, line.Coordinates.Count);
             Assert.Equal(("s2-normal", "00ff007f", 2.5f, "ff0000FF"), (line.Style.ID, line.Style.LineColor, line.Style.LineWidth, line.Style.FillColor));
             Assert.Equal(PlacemarkType.Polygon, kml.Placemarks[2].Type);
+            Assert.Equal(new[] { 6.0, 8, 10, 12 }, kml.Placemarks[2].Coordinates.Select(c => c[0]));
             Assert.Null(kml.Placemarks[2].Style);
 
             var invalid = new KML("not a url", root);

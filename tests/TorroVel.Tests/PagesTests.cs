@@ -39,7 +39,8 @@ namespace TorroVel.Tests
                 TestHost.Obj("social", new XElement("socialSharing", A("social", "fb"))),
                 TestHost.Obj("vemb", new XElement("videoEmbed", A("youtube", "abc"))),
                 TestHost.Obj("sl", new XElement("slider", new XElement("stato", A("name", "s1"),
-                    TestHost.Obj("sv", new XElement("video", A("autoplay", "1"), A("fullScreen", "1")))))),
+                    TestHost.Obj("sv", new XElement("video", A("autoplay", "1"), A("fullScreen", "1"))),
+                    TestHost.Obj("sm", new XElement("multistato", new XElement("stato", A("name", "x"))))))),
                 new XElement("obj", A("name", "broken")));
 
             Assert.Equal(2, pub.Documenti.Count);
@@ -78,7 +79,7 @@ namespace TorroVel.Tests
             Assert.Equal(("p1", 4.5f, 1), (prodotto.Id, prodotto.Prezzo, prodotto.Quantita));
             Assert.Equal("fb", El<SocialSharing>("social", "socialSharing").Social);
             Assert.Equal("abc", El<VideoEmbed>("vemb", "videoEmbed").YoutubeID);
-            var slideVideo = (Video)El<Slider>("sl", "slider").Stati.Single().Oggetti.Single().Elementi["video"];
+            var slideVideo = (Video)El<Slider>("sl", "slider").Stati.Single().Oggetti[0].Elementi["video"];
             Assert.False(slideVideo.Autoplay || slideVideo.Fullscreen);
 
             Assert.Equal(first.Oggetti.Sum(o => o.Elementi.Count), first.GetElements().Count);
@@ -104,10 +105,15 @@ namespace TorroVel.Tests
             string pubPath = Path.Combine(TestHost.Settings.DocPath, "S.mbp");
             Directory.CreateDirectory(pubPath);
             TestHost.WriteDocument(TestHost.Settings.DocPath, "S.mbp", "S1", new[] { "p1", "p2" });
+            File.WriteAllText(Path.Combine(pubPath, "sfondo.pdf"), "%PDF");
+            File.WriteAllText(Path.Combine(pubPath, "p1", "sfondo.pdf"), "%PDF");
             var pub = new Pubblicazione(pubPath);
             pub.LoadDocuments();
             Assert.Equal("S1", pub.Documenti.Single().ID);
             Assert.Equal(2, pub.PagesCount);
+            var pages = pub.Documenti.Single().Articoli;
+            Assert.Equal((Path.Combine("p1", "sfondo.pdf"), SfondoType.PDF), (pages[0].Sfondo, pages[0].TipoSfondo));
+            Assert.Equal(("p2.jpg", SfondoType.IMG), (pages[1].Sfondo, pages[1].TipoSfondo));
 
             string pdf = Path.Combine(TestHost.Settings.DocPath, "Libro.pdf");
             File.WriteAllText(pdf, "%PDF");

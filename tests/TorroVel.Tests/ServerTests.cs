@@ -108,12 +108,14 @@ namespace TorroVel.Tests
         public void DeviceAndDownloadRegistrationsAreRecorded()
         {
             TestHost.Settings.DeviceUID = "dev-1";
+            TestHost.Settings.DeviceOS = DocumentOS.Android;
             Assert.True(DownloadManager.RegisterDevice().Result.Success);
             Assert.True(DownloadManager.RegisterDownload("I1").Result.Success);
             Assert.True(DownloadManager.TestNotify().Result.Success);
             var recorded = _Fixture.Server.Recorded.Where(r => r.Form["deviceMac"] == "dev-1").ToList();
             Assert.Equal(new[] { "registerDevice", "registerDownload", "testNotify" }, recorded.Select(r => r.Action));
             Assert.Equal("I1", recorded[1].Form["publication"]);
+            Assert.Equal("2", recorded[0].Form["deviceOS"]);
         }
 
         [Fact]
