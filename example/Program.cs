@@ -35,9 +35,10 @@ foreach (var p in library)
     Console.WriteLine("  " + p.Titolo + (p.IsPDF ? " (PDF)" : ""));
 }
 
-if (library.Count > 0)
+// A PDF's pages are the host's PDF renderer's, so the first publication that is not a PDF is opened.
+var pub = library.FirstOrDefault(p => !p.IsPDF);
+if (pub != null)
 {
-    var pub = library[0];
     pub.LoadDocuments();
     Console.WriteLine("Opened " + pub.Titolo + ": " + pub.PagesCount + " page(s)");
     foreach (var doc in pub.Documenti)
