@@ -63,9 +63,9 @@ namespace TorroVel
             X = Utils.GetFloatValue(artNode.Attribute("x").Value);
             Y = Utils.GetFloatValue(artNode.Attribute("y").Value);
 
-            // A sfondo.pdf in the document folder takes priority over any image background
+            // A sfondo.pdf in the page folder takes priority over any image background
             // attribute, and sfondo_200 is preferred over sfondo.
-            if (File.Exists(System.IO.Path.Combine(docPath, "sfondo.pdf")))
+            if (File.Exists(System.IO.Path.Combine(docPath, Path, "sfondo.pdf")))
             {
                 Sfondo = System.IO.Path.Combine(Path, "sfondo.pdf");
                 TipoSfondo = SfondoType.PDF;

@@ -306,7 +306,7 @@ public class DownloadDataResult
                 {"alreadyRun", DataManager.Get<IPreferencesManager>().Preferences.AlreadyRun.ToString()},
                 {"deviceMac", DataManager.Get<ISettingsManager>().Settings.DeviceUID},
                 {"deviceName", DataManager.Get<ISettingsManager>().Settings.DeviceName},
-                {"deviceOS", DataManager.Get<ISettingsManager>().Settings.DeviceOS.ToString()},
+                {"deviceOS", ((int)DataManager.Get<ISettingsManager>().Settings.DeviceOS).ToString()},
                 {"deviceOSVersion", DataManager.Get<ISettingsManager>().Settings.DeviceOsVersion},
                 {"deviceModel", DataManager.Get<ISettingsManager>().Settings.DeviceModel},
                 {"deviceToken", DataManager.Get<ISettingsManager>().Settings.DeviceToken},

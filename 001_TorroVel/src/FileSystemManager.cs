@@ -90,7 +90,10 @@ namespace TorroVel
             foreach (var file in files)
             {
                 if (file.Extension == ".mb")
-                    UnzipDocument(file.FullName, DataManager.Get<ISettingsManager>().Settings.DocPath);
+                {
+                    if (!UnzipDocument(file.FullName, DataManager.Get<ISettingsManager>().Settings.DocPath))
+                        continue;
+                }
 
                 else if (file.Extension == ".pdf")
                 {
@@ -100,8 +103,7 @@ namespace TorroVel
                         OnCopyPDF(DataManager.Get<ISettingsManager>().Settings.DocPath + "/" + file.Name);
                 }
 
-                // The shared file is removed after import even if extraction failed, because
-                // UnzipDocument catches its own errors.
+                // The shared file is removed after import, unless its extraction threw.
                 file.Delete();
             }
         }
@@ -174,7 +176,10 @@ namespace TorroVel
                 Directory.CreateDirectory(DataManager.Get<ISettingsManager>().Settings.DocPath);
         }
 
-        public static void UnzipDocument(string zipFile, string outDir)
+        /// <summary>
+        /// Returns false when reading or extracting the archive threw, so the caller keeps it.
+        /// </summary>
+        public static bool UnzipDocument(string zipFile, string outDir)
         {
             ZipFile zf = null;
 
@@ -208,7 +213,7 @@ namespace TorroVel
                 // An archive with no index.xml anywhere is not a publication, so nothing is
                 // extracted.
                 if (index == null)
-                    return;
+                    return true;
 
                 XDocument doc = XDocument.Load(zf.GetInputStream(index));
                 XElement node = doc.Element("mb_pubblicazione");
@@ -225,7 +230,7 @@ namespace TorroVel
                 // rooted path could place the folder outside outDir; the archive is skipped
                 // entirely in that case.
                 if (!IsInsideFolder(outDir, pubDir))
-                    return;
+                    return true;
 
                 foreach (ZipEntry entry in zf)
                 {
@@ -288,7 +293,7 @@ namespace TorroVel
                 }           
             }
             catch (Exception ex)
-            { Console.WriteLine(ex.Message); }
+            { Console.WriteLine(ex.Message); return false; }
             finally
             {
                 if (zf != null)
@@ -299,6 +304,7 @@ namespace TorroVel
                     zf.Close();
                 }
             }
+            return true;
         }
 
         private static bool IsInsideFolder(string baseDir, string path)

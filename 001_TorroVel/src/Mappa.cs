@@ -55,9 +55,8 @@ namespace TorroVel
 				}
 				else
 				{
-					// This assumes the Url already has a query string; without "?" the appended
-					// text joins the path.
-					Url += "&output=kml";
+					// output=kml is added to the query, or starts one.
+					Url += (uri.Query == "" ? "?" : "&") + "output=kml";
 				}
 			}
 		}

@@ -426,7 +426,7 @@ namespace TorroVel
                                 doc = Documenti.Where(d => d.ID == docID).FirstOrDefault();
                             }
 
-                            var art = doc.Articoli.Where(a => a.Path == XMLUtils.GetStringValue(pageEl.Attribute("percorso"))).FirstOrDefault();
+                            var art = doc?.Articoli.Where(a => a.Path == XMLUtils.GetStringValue(pageEl.Attribute("percorso"))).FirstOrDefault();
 
                             if (art != null)
                             {

@@ -121,10 +121,8 @@ namespace TorroVel
 
 			Dictionary<Pubblicazione, int> results = new Dictionary<Pubblicazione, int>();
 
-			// An empty string returns at once; a string of only whitespace passes this check,
-			// leaves words empty, and then every title contains the empty joined search, so each
-			// publication scores 7.
-			if (search.Length == 0)
+			// An empty or whitespace-only string returns at once.
+			if (search.Trim().Length == 0)
 			{
 				return new List<Pubblicazione>();
 			}

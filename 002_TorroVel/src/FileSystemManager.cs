@@ -112,7 +112,8 @@ namespace TorroVel
             {
                 if (f.Extension == ".mb")
                 {
-                    UnzipDocument(f.FullName, DataManager.Get<ISettingsManager>().Settings.DocPath);
+                    if (!UnzipDocument(f.FullName, DataManager.Get<ISettingsManager>().Settings.DocPath))
+                        continue;
                 }
                 else if (f.Extension == ".pdf")
                 {
@@ -125,7 +126,7 @@ namespace TorroVel
 					
                 }
                 // Every top-level file in the shared folder is removed after processing, including
-                // files that are neither .mb nor .pdf.
+                // files that are neither .mb nor .pdf, but not an archive whose extraction failed.
                 f.Delete();
             }
         }
@@ -208,7 +209,10 @@ namespace TorroVel
 
         }
 
-        public static void UnzipDocument(string zipFile, string outDir)
+        /// <summary>
+        /// Returns false when reading or extracting the archive threw, so the caller keeps it.
+        /// </summary>
+        public static bool UnzipDocument(string zipFile, string outDir)
         {
 
             ZipFile zf = null;
@@ -243,7 +247,7 @@ namespace TorroVel
                 }
                 if (index == null)
                 {
-                    return;
+                    return true;
                 }
 
                 Stream zipStream = zf.GetInputStream(index);
@@ -263,7 +267,7 @@ namespace TorroVel
                 // publication folder elsewhere. When that happens nothing is extracted.
                 if (!IsInsideFolder(pubRoot, outDir))
                 {
-                    return;
+                    return true;
                 }
 
                 foreach (ZipEntry zipEntry in zf)
@@ -341,9 +345,10 @@ namespace TorroVel
             }
             catch (Exception e)
             {
-                // Every failure is only printed, and files already extracted stay on disk. Callers
-                // cannot tell success from failure, or an archive without index.xml.
+                // Every failure is printed, and files already extracted stay on disk. Callers
+                // cannot tell an archive without index.xml from one that was extracted.
                 Console.WriteLine(e.Message);
+                return false;
             }
             finally
             {
@@ -357,7 +362,7 @@ namespace TorroVel
                     zf.Close(); // Ensure we release resources
                 }
             }
-
+            return true;
         }
 
         /**

@@ -95,7 +95,7 @@ namespace TorroVel
                         xDoc = XDocument.Load(kmlFiles[0].FullName);
 
 
-                        placemarks = new List<Placemark>();
+                        var newPlacemarks = new List<Placemark>();
                         var plNodes = xDoc.Descendants().Where(x => x.Name.LocalName == "Placemark");
 						var stNodes = xDoc.Descendants().Where(x => x.Name.LocalName == "Style");
 
@@ -103,9 +103,10 @@ namespace TorroVel
 						var count = 1;
 						foreach (var pl in plNodes)
 						{
-							placemarks.Add(new Placemark(count, pl, stNodes));
+							newPlacemarks.Add(new Placemark(count, pl, stNodes));
 							count++;
 						}
+						placemarks = newPlacemarks;
 
                         if (loaded != null)
                             this.loaded();
@@ -126,7 +127,7 @@ namespace TorroVel
 
         /// <summary>
         /// Extracts every file of the archive into outDir; returns without extracting when the
-        /// archive holds no .kml.
+        /// archive holds no .kml, and throws when reading or extracting fails.
         /// </summary>
         private void Unzip(string zipFile, string outDir)
         {
@@ -199,6 +200,7 @@ namespace TorroVel
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
             finally
             {

@@ -76,8 +76,8 @@ namespace TorroVel
 					return;
 				}
 
-				// Only the first matching rewrite applies; otherwise "&output=kml" is appended,
-				// which assumes the URL already has a query.
+				// Only the first matching rewrite applies; otherwise output=kml is added to the
+				// query, or starts one.
 				if(Url.Contains("/edit?")){
 					Url = Url.Replace("edit?", "kml?");
 					return;
@@ -86,7 +86,7 @@ namespace TorroVel
 					Url = Url.Replace("viewer?", "kml?");
 					return;
 				}
-				Url = Url + "&output=kml";
+				Url = Url + (kmlUrl.Query == "" ? "?" : "&") + "output=kml";
 			}
 
 		}

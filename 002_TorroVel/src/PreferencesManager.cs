@@ -164,29 +164,28 @@ namespace TorroVel
 
             try
             {
-                // Username, password, cart name and mail are wrapped in CDATA. The other strings
-                // are inserted raw, so a "<" or "&" in them makes LoadXml throw and the save is
-                // only logged.
+                // Username, password, cart name and mail are wrapped in CDATA; the other strings
+                // are escaped.
                 string defValue = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
                     "<Preferences>" +
                     "   <PinEnabled>" + _Preferences.PinEnabled.ToString() + "</PinEnabled>" +
-                    "   <PinCode>" + _Preferences.PinCode + "</PinCode>" +
+                    "   <PinCode>" + System.Security.SecurityElement.Escape(_Preferences.PinCode) + "</PinCode>" +
                     "   <DownloadEnabled>" + _Preferences.DownloadEnabled.ToString() + "</DownloadEnabled>" +
                     "   <DownloadUsername><![CDATA[" + _Preferences.DownloadUsername + "]]></DownloadUsername>" +
                     "   <DownloadPassword><![CDATA[" + _Preferences.DownloadPassword + "]]></DownloadPassword>" +
                     "   <AlreadyRun>" + _Preferences.AlreadyRun.ToString() + "</AlreadyRun>" +
-                    "   <ApkDownloaded>" + _Preferences.ApkDownloaded + "</ApkDownloaded>" +
+                    "   <ApkDownloaded>" + System.Security.SecurityElement.Escape(_Preferences.ApkDownloaded) + "</ApkDownloaded>" +
                     "   <CartUserName><![CDATA[" + _Preferences.CartUserName + "]]></CartUserName>" +
-                    "   <CartUserId>" + _Preferences.CartUserId + "</CartUserId>" +
+                    "   <CartUserId>" + System.Security.SecurityElement.Escape(_Preferences.CartUserId) + "</CartUserId>" +
                     "   <CartDestMail><![CDATA[" + _Preferences.CartDestMail + "]]></CartDestMail>" +
                     "   <IbeaconEnabled>" + _Preferences.IbeaconEnabled.ToString() + "</IbeaconEnabled>" +
-                    "   <IbeaconUUID>" + _Preferences.IbeaconUUID + "</IbeaconUUID>" +
+                    "   <IbeaconUUID>" + System.Security.SecurityElement.Escape(_Preferences.IbeaconUUID) + "</IbeaconUUID>" +
                     "   <IbeaconProximity>" + _Preferences.IbeaconProximity.ToString() + "</IbeaconProximity>" +
                     "   <IbeaconDebug>" + _Preferences.IbeaconDebug.ToString() + "</IbeaconDebug>" +
                     "   <EdicolaOrder>" + _Preferences.EdicolaOrder.ToString() + "</EdicolaOrder>" +
-                    "   <AppVersion>" + _Preferences.AppVersion + "</AppVersion>" +
+                    "   <AppVersion>" + System.Security.SecurityElement.Escape(_Preferences.AppVersion) + "</AppVersion>" +
                     "   <DocImported>" + _Preferences.DocImported.ToString() + "</DocImported>" +
-                    "   <ApiToken>" + _Preferences.ApiToken + "</ApiToken>" +
+                    "   <ApiToken>" + System.Security.SecurityElement.Escape(_Preferences.ApiToken) + "</ApiToken>" +
                     "   <WelcomeNotify>" + _Preferences.WelcomeNotify.ToString() + "</WelcomeNotify>" +
                     "</Preferences>";
                 XmlDocument optionsXmlDoc = new XmlDocument();

@@ -377,6 +377,9 @@ namespace TorroVel
 							} else {
 								doc = (from d in Documenti where d.ID == docID select d).FirstOrDefault ();
 							}
+							// A page naming a document that is not loaded is skipped.
+							if (doc == null)
+								continue;
 
 							var a = (from art in doc.Articoli where art.Path == XMLUtils.GetStringValue(pageEl.Attribute("percorso")) select art).FirstOrDefault();
 							if (a != null) {

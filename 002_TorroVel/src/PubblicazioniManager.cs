@@ -121,7 +121,7 @@ namespace TorroVel
 
 			var temp = new Dictionary<Pubblicazione, int>();
 			
-			if (search.Length == 0) {
+			if (search.Trim().Length == 0) {
 				return new List<Pubblicazione>();
 			}
 

@@ -44,7 +44,7 @@ namespace TorroVel
 		{
 			try
 			{
-				var client = new HttpClient();
+				using var client = new HttpClient();
 
 
 				string sUrl1 = DataManager.Get<ISettingsManager>().Settings.DownloadUrl + "oauth/token";
@@ -143,6 +143,8 @@ namespace TorroVel
                         jobj["error"] = "server_not_reachable";
                     }
                 }
+                if (ex.HttpRequestError == HttpRequestError.ConnectionError)
+                    jobj["error"] = "server_not_reachable";
                 return jobj;
             
             }
@@ -164,7 +166,7 @@ namespace TorroVel
 		{     
 
 			bool error = false;
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			// The bearer token is read once per call, so retries in Call only use a new token
 			// because they call this again.
 			client.DefaultRequestHeaders.Add("Accept", "application/json");
@@ -173,7 +175,7 @@ namespace TorroVel
             int nTentativi = 0;
             HttpResponseMessage response;
 
-            // Up to three attempts when the request throws.
+            // Up to three attempts when the request throws; the third failure is thrown to Call.
             do
             {
                 nTentativi++;
@@ -187,8 +189,8 @@ namespace TorroVel
                 catch (Exception)
                 {
                     error = true;
-                    // After three throwing attempts a synthetic 401 is returned, which makes Call
-                    // fetch a token and retry.
+                    if (nTentativi >= 3)
+                        throw;
                     response = new HttpResponseMessage();
                     response.StatusCode = System.Net.HttpStatusCode.Unauthorized;
                 }

@@ -38,6 +38,7 @@ namespace TorroVel.Tests
             {
                 FileSystemManager.ImportDocuments();
                 File.WriteAllText(Path.Combine(shared, "tre.pdf"), "%PDF");
+                File.WriteAllText(Path.Combine(shared, "rotto.mb"), "non zip");
                 FileSystemManager.ImportDocuments();
             }
             finally
@@ -49,7 +50,7 @@ namespace TorroVel.Tests
 
             Assert.Equal(1, androidCopies);
             Assert.True(TestHost.Preferences.DocImported);
-            Assert.Empty(Directory.GetFiles(shared));
+            Assert.Equal(new[] { Path.Combine(shared, "rotto.mb") }, Directory.GetFiles(shared));
             Assert.True(File.Exists(Path.Combine(docs, "I1.mbp", "p", "a.txt")));
             Assert.True(File.Exists(Path.Combine(docs, "I2.mbp", "index.xml")));
             Assert.True(File.Exists(Path.Combine(docs, "I2.mbp", "p", "b.txt")));

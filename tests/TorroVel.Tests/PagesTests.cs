@@ -154,6 +154,7 @@ namespace TorroVel.Tests
             var pub = TestHost.TwoDocumentPub();
             Assert.False(pub.TestiXmlIsReadable());
             var testi = new XElement("testi",
+                new XElement("pagina", new XAttribute("idDocumento", "D9"), new XAttribute("percorso", "a2"), new XElement("textFrame", "mare")),
                 new XElement("pagina", new XAttribute("percorso", "a2"), new XAttribute("paginaAssoluto", "1"), new XElement("textFrame", "Il MARE")),
                 new XElement("pagina", new XAttribute("idDocumento", "D2"), new XAttribute("percorso", "b3"),
                     new XElement("textFrame", "mare, mare"), new XElement("textFrame", "Mare")),

@@ -77,7 +77,7 @@ namespace TorroVel.Tests
 
             TestHost.Settings.DownloadUrl = "http://127.0.0.1:1/";
             reply = new RestService().Call("testNotify").Result;
-            Assert.Equal("server_error", (string)reply["error"]);
+            Assert.Equal("server_not_reachable", (string)reply["error"]);
             Assert.Equal("http://127.0.0.1:1/api/client/app1/thumb/it/5", RestService.GetAPiUrl("thumb", "5", "it"));
 
             TestHost.Preferences.DownloadUsername = "u";

@@ -41,12 +41,14 @@ namespace TorroVel.Tests
             var prefs = TestHost.Preferences;
             prefs.CartUserName = "Ada & co";
             prefs.EdicolaOrder = 2;
+            prefs.PinCode = "1<2&3";
             DataManager.Get<IPreferencesManager>().Save();
             Assert.True(File.Exists(Path.Combine(TestHost.Personal, "torroVel.Preferences.xml")));
 
             var reloaded = (IPreferencesManager)Activator.CreateInstance(typeof(PreferencesManager), true);
             Assert.Equal("Ada & co", reloaded.Preferences.CartUserName);
             Assert.Equal(2, reloaded.Preferences.EdicolaOrder);
+            Assert.Equal("1<2&3", reloaded.Preferences.PinCode);
         }
     }
 }
