@@ -202,10 +202,10 @@ namespace TorroVel
 
 				if (trigger != null)
 				{
-					int indexMulti = oggetti.IndexOf(slide);
+					int indexSlide = oggetti.IndexOf(slide);
 					int indexTrigger = oggetti.IndexOf(trigger);
 
-					if (indexTrigger < indexMulti)
+					if (indexTrigger < indexSlide)
 					{
 						oggetti.Remove(slide);
 						oggetti.Insert(indexTrigger, slide);

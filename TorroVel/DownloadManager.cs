@@ -408,13 +408,13 @@ namespace TorroVel
 					{
 						var index = XDocument.Load(fileXml);
 						
-						var articoloN = index.Element("mb_documento");
-						if(articoloN == null)
-							articoloN = index.Element("mb_pubblicazione");
+						var rootNode = index.Element("mb_documento");
+						if(rootNode == null)
+							rootNode = index.Element("mb_pubblicazione");
 						// This throws if neither root element exists or if the root has no
 						// dataPubblicazione attribute; only a missing index.xml falls back to
 						// Download.
-						DateTime dataIndex = articoloN.Attribute("dataPubblicazione").GetDateTimeValue();
+						DateTime dataIndex = rootNode.Attribute("dataPubblicazione").GetDateTimeValue();
 						DateTime dataInternet = down.DataPubblicazione;
 						
 						

@@ -380,21 +380,21 @@ namespace TorroVel
 			if (color.Length == 6)
 			{
 				alpha = "FF";
-				red = color.Substring(0, 2);
+				blue = color.Substring(0, 2);
 				green = color.Substring(2, 2);
-				blue = color.Substring(4, 2);
+				red = color.Substring(4, 2);
 			}
 			else if (color.Length == 8)
 			{
 				alpha = color.Substring(0, 2);
-				red = color.Substring(2, 2);
+				blue = color.Substring(2, 2);
 				green = color.Substring(4, 2);
-				blue = color.Substring(6, 2);
+				red = color.Substring(6, 2);
 			}
 
 			// E.g. "7f00ff00" gives "00ff007f". A 6-digit input gets alpha "FF" appended as the
 			// last pair.
-			return blue + green + red + alpha;
+			return red + green + blue + alpha;
 		}
 	}
 }

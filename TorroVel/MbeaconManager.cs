@@ -42,8 +42,8 @@ namespace TorroVel
             List<Mbeacon> devices = new List<Mbeacon>();
 
             // Entries are sorted by docId so the in-memory list has a stable order.
-            var pubs = doc.Descendants("device").OrderBy(b => XMLUtils.GetStringValue(b.Attribute("docId")));
-            foreach (var node in pubs) 
+            var deviceNodes = doc.Descendants("device").OrderBy(b => XMLUtils.GetStringValue(b.Attribute("docId")));
+            foreach (var node in deviceNodes) 
             {
                 Mbeacon dev = new Mbeacon(node);
                 devices.Add(dev);

@@ -188,11 +188,11 @@ namespace TorroVel
 				}
 				 catch (Exception ex) {
 					// Only the object name is logged, not which child tag failed.
-					string n = "Errore lettura tag elemento: ";
+					string msg = "Errore lettura tag elemento: ";
 					if (objNode.Attribute("name") != null) {
-						n = n + " '" + objNode.Attribute("name").Value + "'";
+						msg = msg + " '" + objNode.Attribute("name").Value + "'";
 					}
-					Utils.WriteLog (n, ex.Message);
+					Utils.WriteLog (msg, ex.Message);
 				}
 			}
 			objNode = null;

@@ -49,10 +49,10 @@ namespace TorroVel
 			Prodotti = new List<Prodotto> ();
 			// Descendants finds prodotto nodes at any depth under the order, not only its direct
 			// children.
-			var bot_nodes = from b in node.Descendants ("prodotto")
+			var prodNodes = from b in node.Descendants ("prodotto")
 			                select b;
-			foreach (var grp in bot_nodes) {
-				var p = new Prodotto (grp);
+			foreach (var prodNode in prodNodes) {
+				var p = new Prodotto (prodNode);
 				Prodotti.Add (p);
 			}
 		}

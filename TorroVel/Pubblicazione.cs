@@ -91,10 +91,10 @@ namespace TorroVel
 				try {
 				    // A folder without index.xml gets no fields set; ID, Titolo and Path all stay
 				    // null.
-				    var files = System.IO.Path.Combine(mb.FullName, "index.xml");
+				    var indexFile = System.IO.Path.Combine(mb.FullName, "index.xml");
 
-				    if (File.Exists(files)) {
-				        var xIndex = XDocument.Load(files);
+				    if (File.Exists(indexFile)) {
+				        var xIndex = XDocument.Load(indexFile);
 
 				        var el = xIndex.Element("mb_pubblicazione");
 
@@ -223,7 +223,7 @@ namespace TorroVel
 				        Autoplay = XMLUtils.GetBoolValue(el.Attribute("autoplay"));
 
 				        // DataModificaFile records the write time of index.xml, not of the folder.
-				        DataModificaFile = File.GetLastWriteTime(files);
+				        DataModificaFile = File.GetLastWriteTime(indexFile);
 				    }
 				} catch (Exception ex) {
 					Utils.WriteLog ("Errore anteprima documento " + mb.Name, ex.Message);
@@ -297,14 +297,14 @@ namespace TorroVel
 			if (Path == null) {
 				return;
 			}
-			var files = System.IO.Path.Combine (Path, "index.xml");
+			var indexFile = System.IO.Path.Combine (Path, "index.xml");
 
 
-			if (!File.Exists (files)) {
+			if (!File.Exists (indexFile)) {
 				return;
 			}
 
-			var xIndex = XDocument.Load (files);
+			var xIndex = XDocument.Load (indexFile);
 			var el = xIndex.Element ("mb_pubblicazione");
 			if (el != null) {
 
@@ -334,8 +334,8 @@ namespace TorroVel
 
 				// Returns true only if testi.xml exists and holds at least one non-empty
 				// textFrame; any load failure counts as false.
-				var count = xTesti.Descendants("textFrame").Where(el => el.Value != "");
-				if (count.Count() > 0) {
+				var textFrames = xTesti.Descendants("textFrame").Where(el => el.Value != "");
+				if (textFrames.Count() > 0) {
 					return true;
 				}
 			} catch (Exception ex) {

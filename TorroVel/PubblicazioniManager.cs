@@ -14,9 +14,9 @@ namespace TorroVel
 		/// </summary>
 		public static Pubblicazione GetPublicationByID(string pubID) {
 			// CARICA LE PUBBLICAZIONI
-			string imgPath = DataManager.Get<ISettingsManager>().Settings.DocPath;
+			string docPath = DataManager.Get<ISettingsManager>().Settings.DocPath;
 
-			System.IO.DirectoryInfo directory = new System.IO.DirectoryInfo(imgPath);
+			System.IO.DirectoryInfo directory = new System.IO.DirectoryInfo(docPath);
 			System.IO.DirectoryInfo[] subdirs = directory.GetDirectories("*.mbp", System.IO.SearchOption.AllDirectories);
 
 
@@ -36,12 +36,12 @@ namespace TorroVel
 			var pubblicazioni = new List<Pubblicazione>();
 
 			// CARICA LE PUBBLICAZIONI
-			string imgPath = DataManager.Get<ISettingsManager>().Settings.DocPath;
+			string docPath = DataManager.Get<ISettingsManager>().Settings.DocPath;
 			
 			System.IO.DirectoryInfo directory;
 			if (path == "") {
 				// CERCA SOLO QUELLE DELLA ROOT (NO SOTTOCARTELLE)            
-				directory = new System.IO.DirectoryInfo(imgPath);
+				directory = new System.IO.DirectoryInfo(docPath);
 			} else {
 				directory = new System.IO.DirectoryInfo(path);
 			}
@@ -72,8 +72,8 @@ namespace TorroVel
 					pdfFiles = directory.GetFiles("*.pdf", System.IO.SearchOption.TopDirectoryOnly);
 				}
 				
-				foreach (System.IO.FileInfo subdir in pdfFiles) {
-					var p = new Pubblicazione (subdir.FullName);
+				foreach (System.IO.FileInfo pdfFile in pdfFiles) {
+					var p = new Pubblicazione (pdfFile.FullName);
 					pubblicazioni.Add (p);
 				}
 			}
@@ -119,7 +119,7 @@ namespace TorroVel
 			int titoloLikeValue = 1;
 
 
-			var temp = new Dictionary<Pubblicazione, int>();
+			var scores = new Dictionary<Pubblicazione, int>();
 			
 			if (search.Trim().Length == 0) {
 				return new List<Pubblicazione>();
@@ -168,19 +168,19 @@ namespace TorroVel
 
 				// Publications scoring zero are left out.
 				if (points > 0) {
-					temp.Add(pub, points);
+					scores.Add(pub, points);
 				}
 			}
 
-			var newlist = temp.OrderByDescending(x => x.Value).ThenBy(y => y.Key.Titolo);
+			var newlist = scores.OrderByDescending(x => x.Value).ThenBy(y => y.Key.Titolo);
 
 
-			var lista2 = new List<Pubblicazione>();
+			var result = new List<Pubblicazione>();
 			foreach (KeyValuePair<Pubblicazione, int> pub in newlist) {
-				lista2.Add(pub.Key);
+				result.Add(pub.Key);
 			}
 
-			return lista2;
+			return result;
 		}
 
 

@@ -47,7 +47,7 @@ namespace TorroVel
 				using var client = new HttpClient();
 
 
-				string sUrl1 = DataManager.Get<ISettingsManager>().Settings.DownloadUrl + "oauth/token";
+				string tokenUrl = DataManager.Get<ISettingsManager>().Settings.DownloadUrl + "oauth/token";
 
 				Dictionary<string, string> values = new Dictionary<string, string> {
 				   { "grant_type", "client_credentials" },
@@ -57,7 +57,7 @@ namespace TorroVel
 
 				var encodedContent = new  FormUrlEncodedContent(values);
 
-				var response = await client.PostAsync(sUrl1, encodedContent);
+				var response = await client.PostAsync(tokenUrl, encodedContent);
 				if (response.IsSuccessStatusCode) {
 
 
