@@ -106,7 +106,7 @@ namespace TorroVel
 
             DirectoryInfo d = new DirectoryInfo(sharedFolder);
 
-            // Get1 all files
+            // Get all files
             FileInfo[] files = d.GetFiles("*", SearchOption.TopDirectoryOnly);
             foreach (FileInfo f in files)
             {
@@ -144,7 +144,7 @@ namespace TorroVel
             {
                 DirectoryInfo d = new DirectoryInfo(DataManager.Get<ISettingsManager>().Settings.DocPath);
 
-                // Get1 all files
+                // Get all files
                 FileInfo[] files = d.GetFiles();
                 foreach (FileInfo f in files)
                 {
@@ -221,8 +221,6 @@ namespace TorroVel
                 FileStream fs = File.OpenRead(zipFile);
                 zf = new ZipFile(fs);
 
-                int count = 0;
-
                 string srcRoot = "";
                 // index.xml is looked for first at the archive root. Otherwise it is taken from
                 // the first directory entry that holds one, and that directory becomes srcRoot.
@@ -239,7 +237,7 @@ namespace TorroVel
                             index = zf.GetEntry(zipEntry.Name + "index.xml");
                             if (index != null)
                             {
-                                srcRoot = ((ZipEntry)zipEntry).Name.Trim('/');
+                                srcRoot = zipEntry.Name.Trim('/');
                                 break;
                             }
                         }
@@ -320,7 +318,6 @@ namespace TorroVel
 							OnCopyFile(fullZipToPath);
 						}
                     }
-                    count++;
                 }
 
                 Utils.WriteLog("Integro le note", "");
@@ -370,7 +367,7 @@ namespace TorroVel
          * */
         public void CopyAppFolders()
         {
-            string appFolder = Path.Combine("pub");
+            string appFolder = "pub";
             DirectoryInfo baseDir = new DirectoryInfo(appFolder);
             // Folders already present in the shared folder are left untouched and not refreshed.
             DirectoryInfo[] dirs = baseDir.GetDirectories("*.app", SearchOption.TopDirectoryOnly);

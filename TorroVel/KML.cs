@@ -137,7 +137,6 @@ namespace TorroVel
                 FileStream fs = File.OpenRead(zipFile);
                 zf = new ZipFile(fs);
 
-                int contatore = 0;
                 string innerDir = "";
 
                 // "doc.kml" at the root is preferred; otherwise the last .kml found sets the inner
@@ -194,7 +193,6 @@ namespace TorroVel
                         StreamUtils.Copy(zipStream, streamWriter, buffer);
                         Utils.WriteLog("estratto: " + zipEntry.Name,"");
                     }
-                    contatore++;
                 }
             }
             catch (Exception ex)

@@ -122,9 +122,7 @@ namespace TorroVel
                 // the generic server_error.
                 var rawResponse = await response.Content.ReadAsStringAsync();
 
-                JObject ret2 = JObject.Parse(rawResponse);
-
-                return ret2;
+                return JObject.Parse(rawResponse);
 
             }
             catch (HttpRequestException ex)
